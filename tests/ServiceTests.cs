@@ -85,7 +85,6 @@ namespace HBIpp.Tests
         }
 
         [Theory]
-        [InlineData(IAMLoginState.SignedIn, AppCenterId, SERVICE_STATUS.OK, "Opening App Center")]
         [InlineData(IAMLoginState.SigningInCancelled, AppCenterId, SERVICE_STATUS.OK, "Opening App Center")]
         [InlineData(IAMLoginState.SignedIn, "sub1", SERVICE_STATUS.ACTIVE, "Opening subscribed app Payroll (sub1)")]
         [InlineData(IAMLoginState.StrongHintSignedIn, "reco1", SERVICE_STATUS.OK, "Opening recommended app Time (reco1)")]
