@@ -270,11 +270,11 @@ namespace HBIpp
         {
             // Returned empty rather than null so the caller can AddRange without checks when
             // nobody is signed in.
-            List<srvMetaData> ending = new List<srvMetaData>();
+            List<srvMetaData> appMetaDataList = new List<srvMetaData>();
 
             if (loginState == null)
             {
-                return ending;
+                return appMetaDataList;
             }
 
             if (loginState.SubscribedApps != null)
@@ -292,24 +292,24 @@ namespace HBIpp
                     srvDataupdt.srvIcon = appInfo.SubscribedAppIconPath;
                     srvDataupdt.isSubscribed = true;
 
-                    ending.Add(srvDataupdt);
+                    appMetaDataList.Add(srvDataupdt);
                 }
             }
 
-            TraceMessage.Info("Subscribed App Count:" + ending.Count);
+            TraceMessage.Info("Subscribed App Count:" + appMetaDataList.Count);
 
-            return ending;
+            return appMetaDataList;
         }
 
 		//Get the recommended apps metadata.
 		//The metaData has ServiceId as IPP, subType as the recommended app MasterAppid, button & icon text as recommended app name and recommended app Icon.
         private List<srvMetaData> GetRecommendedApps(LoginState loginState)
         {
-            List<srvMetaData> ending = new List<srvMetaData>();
+            List<srvMetaData> appMetaDataList = new List<srvMetaData>();
 
             if (loginState == null)
             {
-                return ending;
+                return appMetaDataList;
             }
 
             if (loginState.RecoApps != null)
@@ -325,13 +325,13 @@ namespace HBIpp
                     srvDataupdt.srvIcon = appInfo.RecommendedAppIconPath;
                     srvDataupdt.isSubscribed = false;
 
-                    ending.Add(srvDataupdt);
+                    appMetaDataList.Add(srvDataupdt);
                 }
             }
 
-            TraceMessage.Info("Recommended App Count:" + ending.Count);
+            TraceMessage.Info("Recommended App Count:" + appMetaDataList.Count);
 
-            return ending;
+            return appMetaDataList;
         }
 
 
@@ -339,7 +339,7 @@ namespace HBIpp
 	// The metaData has ServiceId as IPP, subType as the hard coded Appcenter app, button & icon text as Appcenter app name and Appcenter Icon.
         private List<srvMetaData> GetOtherRecommendedApps()
         {
-            List<srvMetaData> ending = new List<srvMetaData>();
+            List<srvMetaData> appMetaDataList = new List<srvMetaData>();
 
             srvMetaData srvDataupdt = new srvMetaData();
             srvDataupdt.serviceID = SERVICEID;
@@ -354,8 +354,8 @@ namespace HBIpp
             srvDataupdt.srvIcon = @"/HBIpp;component/res/AppStore.col.ico";
             srvDataupdt.isSubscribed = false;
 
-            ending.Add(srvDataupdt);
-            return ending;
+            appMetaDataList.Add(srvDataupdt);
+            return appMetaDataList;
         }
     }
 }
