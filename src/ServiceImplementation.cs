@@ -68,12 +68,12 @@ namespace HBIpp
 
                 if (CurrentLoginState == null)
                 {
-                    return HBServiceEngine.SERVICE_STATUS.AUTH_ERR;
+                    return SERVICE_STATUS.AUTH_ERR;
                 }
                 else if (AppIdSubType == M_APPCHILD_ID_APPCENTER)
                 {
                     TraceMessage.Info(" IPP:Buy - App Center clicked");
-                    string eventData = $"HomeBase UI: MainApp = IPP, AppName = App Center";
+                    string eventData = "HomeBase UI: MainApp = IPP, AppName = App Center";
                     TrackHomeBaseIPPApps(eventData);
                     CurrentLoginState.OnAppCenterCommandExecuted(null);
                     return SERVICE_STATUS.OK;
@@ -145,8 +145,8 @@ namespace HBIpp
             IAMLoginState state = LoginStateFactory.GetStateManager().GetCurrentState();
             switch (state)
             {
-                case (IAMLoginState.SignedIn):
-                case (IAMLoginState.StrongHintSignedIn):
+                case IAMLoginState.SignedIn:
+                case IAMLoginState.StrongHintSignedIn:
                     ILoginStateContext loginState = LoginStateFactory.GetCurrentContext();
                     if (loginState != null)
                     {
@@ -227,15 +227,12 @@ namespace HBIpp
                     // value shows them.
                     if (Helper.IsNullOrEmpty(Visibility) || Visibility!="false")
                     {
-                        List<srvMetaData> SubscribedAppsList = GetSubscribedApps(loginState);
-                        List<srvMetaData> RecoAppsList = GetRecommendedApps(loginState);
-                        srvMetaDataList.AddRange(SubscribedAppsList);
-                        srvMetaDataList.AddRange(RecoAppsList);
+                        srvMetaDataList.AddRange(GetSubscribedApps(loginState));
+                        srvMetaDataList.AddRange(GetRecommendedApps(loginState));
                     }
 
                     //App Center as hard coded
-                    List<srvMetaData> OtherRecoSrvMetaDataList = GetOtherRecommendedApps();
-                    srvMetaDataList.AddRange(OtherRecoSrvMetaDataList);
+                    srvMetaDataList.AddRange(GetOtherRecommendedApps());
                 }   
                 catch (Exception ex)
                 {
@@ -253,8 +250,7 @@ namespace HBIpp
         {
             if (AppChildId != null)
             {
-                string msg = "IPP:Execute Child App Id : " + AppChildId;
-                TraceMessage.Info(msg);
+                TraceMessage.Info("IPP:Execute Child App Id : " + AppChildId);
             }
             else
             {
